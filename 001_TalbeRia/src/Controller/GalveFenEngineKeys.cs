@@ -1,0 +1,44 @@
+namespace TalbeRia
+{
+    /// <summary>
+    /// The engine's key codes. Each player owns a block of 16 values, so a player's key is player
+    /// 1's key + 16 * player index. The last value of player 2's block is the cabinet's third coin
+    /// input, P1_COIN3, so P2_UP..P1_COIN3 holds exactly the keys moved onto player 1 when players
+    /// share keys (P1_COIN3 onto P1_COIN2).
+    /// </summary>
+    public enum GalveFenEngineKeys
+    {
+        GALVEFEN_ENGINEKEY_P1_UP = 0,
+        GALVEFEN_ENGINEKEY_P1_DOWN,
+        GALVEFEN_ENGINEKEY_P1_LEFT,
+        GALVEFEN_ENGINEKEY_P1_RIGHT,
+        GALVEFEN_ENGINEKEY_P1_BUTTON1,
+        GALVEFEN_ENGINEKEY_P1_BUTTON2,
+        GALVEFEN_ENGINEKEY_P1_BUTTON3,
+        GALVEFEN_ENGINEKEY_P1_BUTTON4,
+        GALVEFEN_ENGINEKEY_P1_BUTTON5,
+        GALVEFEN_ENGINEKEY_P1_BUTTON6,
+        GALVEFEN_ENGINEKEY_P1_BUTTON7,
+        GALVEFEN_ENGINEKEY_P1_BUTTON8,
+        GALVEFEN_ENGINEKEY_P1_BUTTON9,
+        GALVEFEN_ENGINEKEY_P1_START,
+        GALVEFEN_ENGINEKEY_P1_COIN,
+        GALVEFEN_ENGINEKEY_P1_COIN2,
+        GALVEFEN_ENGINEKEY_P2_UP = 16,
+        GALVEFEN_ENGINEKEY_P2_DOWN,
+        GALVEFEN_ENGINEKEY_P2_LEFT,
+        GALVEFEN_ENGINEKEY_P2_RIGHT,
+        GALVEFEN_ENGINEKEY_P2_BUTTON1,
+        GALVEFEN_ENGINEKEY_P2_BUTTON2,
+        GALVEFEN_ENGINEKEY_P2_BUTTON3,
+        GALVEFEN_ENGINEKEY_P2_BUTTON4,
+        GALVEFEN_ENGINEKEY_P2_BUTTON5,
+        GALVEFEN_ENGINEKEY_P2_BUTTON6,
+        GALVEFEN_ENGINEKEY_P2_BUTTON7,
+        GALVEFEN_ENGINEKEY_P2_BUTTON8,
+        GALVEFEN_ENGINEKEY_P2_BUTTON9,
+        GALVEFEN_ENGINEKEY_P2_START,
+        GALVEFEN_ENGINEKEY_P2_COIN,
+        GALVEFEN_ENGINEKEY_P1_COIN3,
+    }
+}
