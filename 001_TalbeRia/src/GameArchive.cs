@@ -9,7 +9,7 @@ namespace TalbeRia
     /// </summary>
     class GameArchive : IDisposable
     {
-        private const string PackShotEntry = "packshot.png";
+        private const string PackShotEntry = "packshot.bmp";
         private const string GameDataEntry = "game.dat";
 
         private ZipArchive zip;
