@@ -55,10 +55,11 @@ static void set_key(int key, int down)
 void galvefen_key_down(int key) { set_key(key, 1); }
 void galvefen_key_up(int key) { set_key(key, 0); }
 
-/* Slots 0..3 of a player's block are up, down, left, right; 4..12 are its buttons. */
+/* Slots 0..3 of a player's block are up, down, left, right; 4..15 are its buttons, start and
+ * coins. */
 static int button_held(int p)
 {
-    for (int k = 4; k <= 12; k++)
+    for (int k = 4; k < KEYS_PER_PLAYER; k++)
         if (held[p * KEYS_PER_PLAYER + k])
             return 1;
     return 0;
