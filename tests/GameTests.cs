@@ -84,23 +84,17 @@ namespace TalbeRia.Tests
         [Fact]
         public void TheOpeningSequenceEndsInEmulationDrawingTheEnginesFrame()
         {
-            GameForm game = StartGame();
-            try
+            PlayGame(game =>
             {
                 Pump(100);
                 Assert.Equal(Marker(game.Engine, 0).x, Enumerable.Range(0, game.Renderer.Frame.Width).First(x => game.Renderer.Frame.GetPixel(x, 112).R == 0xE0));
-            }
-            finally
-            {
-                game.Close();
-            }
+            });
         }
 
         [Fact]
         public void EscapePausesTheEngineAndTheSoundAndResumes()
         {
-            GameForm game = StartGame();
-            try
+            PlayGame(game =>
             {
                 Tap(Keys.Escape);
                 Assert.True(game.Paused && game.PauseMenu.Visible && !game.Sound.Playing);
@@ -112,19 +106,14 @@ namespace TalbeRia.Tests
                 Tap(Keys.Escape);
                 Assert.True(!game.Paused && !game.PauseMenu.Visible && game.Sound.Playing);
                 Assert.True(Marker(game.Engine, 0).x > x);
-            }
-            finally
-            {
                 Key(Keys.Right, false);
-                game.Close();
-            }
+            });
         }
 
         [Fact]
         public void TheMenusResumeVolumeAspectRatioAndEffectDoWhatTheyName()
         {
-            GameForm game = StartGame();
-            try
+            PlayGame(game =>
             {
                 game.ClientSize = new Size(800, 300);
                 Tap(Keys.Escape);
@@ -143,36 +132,26 @@ namespace TalbeRia.Tests
                 Assert.NotEqual(Color.Black.ToArgb(), window.GetPixel(10, 150).ToArgb());
                 Assert.Equal(IRenderer.RenderingEffects.ScanlineTv, game.Renderer.GetEffect());
                 Assert.Equal((0x10, 0x08), (game.Renderer.Frame.GetPixel(0, 0).R, game.Renderer.Frame.GetPixel(0, 1).R));
-            }
-            finally
-            {
-                game.Close();
-            }
+            });
         }
 
         [Fact]
         public void ResizingKeepsTheFramesRatio()
         {
-            GameForm game = StartGame();
-            try
+            PlayGame(game =>
             {
                 game.ClientSize = new Size(800, 300);
                 Pump(100);
                 Bitmap window = new Bitmap(game.Renderer.Width, game.Renderer.Height);
                 game.Renderer.DrawToBitmap(window, new Rectangle(Point.Empty, window.Size));
                 Assert.Equal((Color.Black.ToArgb(), Color.FromArgb(0x10, 0x10, 0x18).ToArgb()), (window.GetPixel(10, 150).ToArgb(), window.GetPixel(400, 50).ToArgb()));
-            }
-            finally
-            {
-                game.Close();
-            }
+            });
         }
 
         [Fact]
         public void TheScreenshotKeyWritesTheFrameToAPng()
         {
-            GameForm game = StartGame();
-            try
+            PlayGame(game =>
             {
                 string[] before = Directory.GetFiles(".", "screenshot_*.png");
                 Tap(Keys.F12);
@@ -181,18 +160,13 @@ namespace TalbeRia.Tests
                 {
                     Assert.Equal(game.Renderer.Frame.Size, png.Size);
                 }
-            }
-            finally
-            {
-                game.Close();
-            }
+            });
         }
 
         [Fact]
         public void AKeyRemappedOnTheControlsPageDrivesTheEngineAndJoystickCanBeChosen()
         {
-            GameForm game = StartGame();
-            try
+            PlayGame(game =>
             {
                 Tap(Keys.Escape);
                 ((TabControl)game.PauseMenu.Controls[0]).SelectedIndex = 2;
@@ -215,11 +189,8 @@ namespace TalbeRia.Tests
 
                 Find<RadioButton>(game.PauseMenu, "Joystick").Checked = true;
                 Assert.IsType<PlayerJoystick>(game.Players[0]);
-            }
-            finally
-            {
-                game.Close();
-            }
+            });
         }
     }
 }
+

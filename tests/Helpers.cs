@@ -95,15 +95,23 @@ namespace TalbeRia.Tests
         }
 
         /// <summary>
-        /// The game window on the sample archive as Program opens it, once emulation runs.
+        /// Runs the test on the game window opened on the sample archive as Program opens it, once
+        /// emulation runs, and closes the window.
         /// </summary>
-        public static GameForm StartGame()
+        public static void PlayGame(Action<GameForm> test)
         {
             GameForm game = new GameForm(new GameSettings(Program.gameToLaunch));
             Assert.True(game.IsValid && game.Run());
             game.Show();
-            Pump(() => game.StepManager.RenderingStep == RenderingStepManager.RenderingSteps.Step_Emulation);
-            return game;
+            try
+            {
+                Pump(() => game.StepManager.RenderingStep == RenderingStepManager.RenderingSteps.Step_Emulation);
+                test(game);
+            }
+            finally
+            {
+                game.Close();
+            }
         }
 
         public static T Find<T>(Control parent, string text) where T : Control
