@@ -16,6 +16,8 @@ namespace TalbeRia.Controls_and_Forms
     /// </summary>
     class PauseMenu : Panel
     {
+        private const string LabelBackground = "img/Label background.bmp";
+
         private GameForm game;
 
         private Panel[] playerPanels;
@@ -39,16 +41,16 @@ namespace TalbeRia.Controls_and_Forms
 
             TabPage gamePage = tabs.AddElement("game", "Game");
             Place(gamePage, new MenuElementImage(game.Archive.GetPackShot(), "packShot", "", new Size(160, 120), new Size(10, 10)));
-            Place(gamePage, new MenuElementLabel("gameName", game.Settings.GameName, new Size(330, 30), new Size(200, 10), 14f, FontStyle.Bold));
+            Place(gamePage, new MenuElementLabel("gameName", game.Settings.GameName, new Size(330, 30), new Size(200, 10), 14f, FontStyle.Bold, LabelBackground));
             Place(gamePage, new MenuElementButton("resume", "Resume", (sender, e) => game.SetPaused(false), new Size(160, 40), new Size(200, 100)));
             Place(gamePage, new MenuElementButton("quit", "Quit", (sender, e) => game.Close(), new Size(160, 40), new Size(200, 160)));
 
             TabPage optionsPage = tabs.AddElement("options", "Options");
-            Place(optionsPage, new MenuElementLabel("volumeLabel", "Volume", new Size(120, 30), new Size(20, 20), 10f, FontStyle.Regular));
+            Place(optionsPage, new MenuElementLabel("volumeLabel", "Volume", new Size(120, 30), new Size(20, 20), 10f, FontStyle.Regular, LabelBackground));
             Place(optionsPage, new MenuElementSlider("volume", game.Settings.Volume, OnVolumeScroll, new Size(300, 30), new Size(150, 20)));
             Place(optionsPage, new MenuElementCheckbox("aspectRatio", "Keep aspect ratio", new Size(300, 30), new Size(20, 70), game.Settings.KeepAspectRatio,
                 ContentAlignment.MiddleLeft, ContentAlignment.MiddleLeft, OnAspectRatioChanged));
-            Place(optionsPage, new MenuElementLabel("effectLabel", "Effect", new Size(120, 30), new Size(20, 120), 10f, FontStyle.Regular));
+            Place(optionsPage, new MenuElementLabel("effectLabel", "Effect", new Size(120, 30), new Size(20, 120), 10f, FontStyle.Regular, LabelBackground));
             Place(optionsPage, new MenuElementCombobox("effect", new Size(200, 30), new Size(150, 120), OnEffectChanged, (int)game.Settings.Effect,
                 Enum.GetNames(typeof(IRenderer.RenderingEffects))));
 
@@ -112,12 +114,12 @@ namespace TalbeRia.Controls_and_Forms
             IPlayer player = game.Players[playerIdx];
             bool joystick = ControlTypeOf(playerIdx) == GameSettings.ControlType.Joystick;
             panel.Controls.Clear();
-            Place(panel, new MenuElementLabel("player", "Player " + (playerIdx + 1), new Size(260, 22), new Size(5, 5), 11f, FontStyle.Bold));
+            Place(panel, new MenuElementLabel("player", "Player " + (playerIdx + 1), new Size(260, 22), new Size(5, 5), 11f, FontStyle.Bold, LabelBackground));
             Place(panel, new MenuElementRadioButton("keyboard", "Keyboard", new Size(120, 24), new Size(5, 30), !joystick, ContentAlignment.MiddleLeft, ContentAlignment.MiddleLeft,
                 (sender, e) => SetControl(sender, playerIdx, PlayerInfos.PlayerControllerType.Keyboard)));
             Place(panel, new MenuElementRadioButton("joystick", "Joystick", new Size(120, 24), new Size(130, 30), joystick, ContentAlignment.MiddleLeft, ContentAlignment.MiddleLeft,
                 (sender, e) => SetControl(sender, playerIdx, PlayerInfos.PlayerControllerType.Joystick)));
-            Place(panel, new MenuElementLabel("device", player.IsValid ? player.GetDeviceName() : "No device", new Size(260, 20), new Size(5, 56), 9f, FontStyle.Regular));
+            Place(panel, new MenuElementLabel("device", player.IsValid ? player.GetDeviceName() : "No device", new Size(260, 20), new Size(5, 56), 9f, FontStyle.Regular, LabelBackground));
 
             SortedList<GalveFenEngineKeys, int> bindings = new SortedList<GalveFenEngineKeys, int>();
             foreach (DictionaryEntry binding in game.Settings.GetKeysTableForControl(playerIdx, ControlTypeOf(playerIdx)))
