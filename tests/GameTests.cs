@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using TalbeRia.Controller;
 using TalbeRia.Controls_and_Forms;
+using TalbeRia.Controls_and_Forms.Menu;
 using TalbeRia.Renderer;
 using Xunit;
 using static TalbeRia.Tests.Helpers;
@@ -79,6 +80,8 @@ namespace TalbeRia.Tests
             Assert.True(steps.StepHasChanged);
             steps.Start();
             Assert.Equal(RenderingStepManager.RenderingSteps.Step_Emulation_BeginFadeIn, steps.RenderingStep);
+            steps.Update(1);
+            Assert.Equal((RenderingStepManager.RenderingSteps.Step_Emulation, 0), (steps.RenderingStep, steps.GetTimeBeforeNextStep()));
         }
 
         [Fact]
@@ -133,6 +136,13 @@ namespace TalbeRia.Tests
                 Assert.Equal(IRenderer.RenderingEffects.ScanlineTv, game.Renderer.GetEffect());
                 Assert.Equal((0x10, 0x08), (game.Renderer.Frame.GetPixel(0, 0).R, game.Renderer.Frame.GetPixel(0, 1).R));
             });
+
+            // A label repainted only on its right half still lays its text out from its left edge.
+            Control label = new MenuElementLabel("label", "WWW", new Size(60, 20), Size.Empty, 9f, FontStyle.Regular).Control;
+            Bitmap drawn = new Bitmap(60, 20);
+            using (Graphics graphics = Graphics.FromImage(drawn))
+                typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(label, new object[] { new PaintEventArgs(graphics, new Rectangle(30, 0, 30, 20)) });
+            Assert.Contains(Enumerable.Range(0, 20 * 20), i => drawn.GetPixel(i % 20, i / 20).A != 0);
         }
 
         [Fact]

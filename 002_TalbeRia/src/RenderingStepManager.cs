@@ -76,7 +76,9 @@ namespace TalbeRia
 
         public int GetTimeBeforeNextStep()
         {
-            // Index step + 1 goes past the table when the step is Step_Emulation.
+            // Step_Emulation is the last step, so no time is left before a next one.
+            if (RenderingStep == RenderingSteps.Step_Emulation)
+                return 0;
             return (int)(timeKeys[(int)RenderingStep + 1] - msSinceBegining);
         }
 

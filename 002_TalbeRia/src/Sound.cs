@@ -10,7 +10,7 @@ namespace TalbeRia
     class Sound
     {
         private DirectSound device;
-        private PrimarySoundBuffer dxSoundBuffer;
+        private SecondarySoundBuffer dxSoundBuffer;
 
 
         const int SoundBufferSampleCount = 8192;
@@ -79,7 +79,7 @@ namespace TalbeRia
                 device = new DirectSound();
                 device.SetCooperativeLevel(owner.Handle, CooperativeLevel.Priority);
 
-                // Initialize primary and secondary buffers
+                // Initialize the secondary buffer
                 WaveFormat format = new WaveFormat();
                 format.FormatTag = WaveFormatTag.Pcm;
                 format.SamplesPerSecond = frequency;
@@ -93,7 +93,7 @@ namespace TalbeRia
                 desc.Flags = BufferFlags.GlobalFocus | BufferFlags.ControlVolume;                
                 desc.SizeInBytes = SoundBufferSize;
 
-                dxSoundBuffer = new PrimarySoundBuffer(device, desc);
+                dxSoundBuffer = new SecondarySoundBuffer(device, desc);
 
                 // Samples produced per video frame, for example 44100 Hz / 60 fps = 735.
                 samplesPerFrame = frequency / framesPerSecond;

@@ -59,7 +59,7 @@ namespace SlimDX.DirectInput
         public void Dispose() { }
     }
 
-    public abstract class Device
+    public abstract class Device : IDisposable
     {
         public DeviceInstance Information { get; protected set; }
 
@@ -68,6 +68,11 @@ namespace SlimDX.DirectInput
         public virtual void Acquire() { }
 
         public virtual void Unacquire() { }
+
+        public void Dispose()
+        {
+            Unacquire();
+        }
     }
 
     public class KeyboardState

@@ -50,7 +50,7 @@ namespace SlimDX.DirectSound
         public int SizeInBytes { get; set; }
     }
 
-    public class PrimarySoundBuffer : IDisposable
+    public class SecondarySoundBuffer : IDisposable
     {
         private readonly byte[] ring;
         private readonly WaveFormat format;
@@ -59,7 +59,7 @@ namespace SlimDX.DirectSound
         private int position;
         private long bytesPlayed;
 
-        public PrimarySoundBuffer(DirectSound directSound, SoundBufferDescription description)
+        public SecondarySoundBuffer(DirectSound directSound, SoundBufferDescription description)
         {
             ring = new byte[description.SizeInBytes];
             format = description.Format;

@@ -123,6 +123,10 @@ namespace TalbeRia.Controller
 
             try
             {
+                // The device of an earlier attempt, or the lost one, is released before a new one.
+                if (device != null)
+                    device.Dispose();
+                device = null;
                 device = new Joystick(DirectInputHandler,deviceGuid);
                 // Axes report 0..100, which the normalization in Update assumes: (0-50)/50 = -1,
                 // (100-50)/50 = 1.
@@ -136,6 +140,9 @@ namespace TalbeRia.Controller
             }
             catch
             {
+                if (device != null)
+                    device.Dispose();
+                device = null;
                 return false;
             }
 
@@ -247,6 +254,10 @@ namespace TalbeRia.Controller
             {
                 this.bIsValid = false;
                 this.device.Unacquire();
+            }
+            if (this.device != null)
+            {
+                this.device.Dispose();
                 this.device = null;
             }
         }

@@ -110,6 +110,10 @@ namespace TalbeRia.Controller
             {
                 this.bIsValid = false;
                 this.device.Unacquire();
+            }
+            if (this.device != null)
+            {
+                this.device.Dispose();
                 this.device = null;
             }
         }

@@ -29,7 +29,8 @@ namespace TalbeRia.Controls_and_Forms.Menu
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.DrawString(Text, Font, new SolidBrush(ForeColor), e.ClipRectangle);
+            using (SolidBrush brush = new SolidBrush(ForeColor))
+                e.Graphics.DrawString(Text, Font, brush, ClientRectangle);
         }
     }
 }
