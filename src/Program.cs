@@ -63,12 +63,12 @@ namespace TalbeRia
             // The current state is saved first so the restore puts back what the user had rather
             // than forcing the screen saver on.
             Tools.WindowsImports.SystemParametersInfo(Tools.WindowsImports.SPI.GETSCREENSAVEACTIVE, 0, ref oldScreenSaverState, SPIF_SENDWININICHANGE);
-            Tools.WindowsImports.SystemParametersInfo(Tools.WindowsImports.SPI.SETSCREENSAVEACTIVE, 0, (object)null, SPIF_SENDWININICHANGE);
+            Tools.WindowsImports.SystemParametersInfo(Tools.WindowsImports.SPI.SETSCREENSAVEACTIVE, 0, null, SPIF_SENDWININICHANGE);
         }
 
         private static void RestoreScreenSaverBehaviour()
         {
-            Tools.WindowsImports.SystemParametersInfo(Tools.WindowsImports.SPI.SETSCREENSAVEACTIVE, oldScreenSaverState, (object)null, SPIF_SENDWININICHANGE);
+            Tools.WindowsImports.SystemParametersInfo(Tools.WindowsImports.SPI.SETSCREENSAVEACTIVE, oldScreenSaverState, null, SPIF_SENDWININICHANGE);
         }
 
         private static void DisableStickyKeysAndSave()

@@ -49,7 +49,7 @@ namespace TalbeRia
             {
                 // Any step before the wait step is turned into the wait step, so the logo steps
                 // are skipped as soon as the first advance happens.
-                if ((int)value < (int)RenderingSteps.Step_WaitToStartEmulation)
+                if (value < RenderingSteps.Step_WaitToStartEmulation)
                 {
                     value = RenderingSteps.Step_WaitToStartEmulation;                    
                 }

@@ -96,10 +96,10 @@ namespace TalbeRia.Controller
                 this.prevButtons = new bool[128];
                 // Each player's keys sit 16 values apart in GalveFenEngineKeys; player index 1
                 // gives P1_LEFT + 16.
-                this.keyLeft = (GalveFenEngineKeys)((int)GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_LEFT + (int)playerIdx * 16);
-                this.keyRight = (GalveFenEngineKeys)((int)GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_RIGHT + (int)playerIdx * 16);
-                this.keyUp = (GalveFenEngineKeys)((int)GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_UP + (int)playerIdx * 16);
-                this.keyDown = (GalveFenEngineKeys)((int)GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_DOWN + (int)playerIdx * 16);
+                this.keyLeft = GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_LEFT + playerIdx * 16;
+                this.keyRight = GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_RIGHT + playerIdx * 16;
+                this.keyUp = GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_UP + playerIdx * 16;
+                this.keyDown = GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_DOWN + playerIdx * 16;
                 this.UpdateKeysFromSettings(gameSettings);
                 this.bIsValid = true;
             }
@@ -172,60 +172,56 @@ namespace TalbeRia.Controller
             // this poll.
             if (this.IsValid)
             {
-                this.x = ((((float)(this.state.X) 
-                            - 50))
-                            / 50);
-                this.y = ((((float)(this.state.Y) 
-                            - 50))
-                            / 50);
+                this.x = ((float)this.state.X - 50) / 50;
+                this.y = ((float)this.state.Y - 50) / 50;
                 // Direction keys are sent only on change. The opposite key is released before the
                 // new one is pressed so the engine never sees both held.
-                if ((this.X != this.lastX))
+                if (this.X != this.lastX)
                 {
-                    if ((this.X == Direction.Left))
+                    if (this.X == Direction.Left)
                     {
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyRight), false);
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyLeft), true);
+                        this.addKeyDependingOnNetwork(this.keyRight, false);
+                        this.addKeyDependingOnNetwork(this.keyLeft, true);
                     }
                     else
                     {
-                        if ((this.X == Direction.Right))
+                        if (this.X == Direction.Right)
                         {
-                            this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyLeft), false);
-                            this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyRight), true);
+                            this.addKeyDependingOnNetwork(this.keyLeft, false);
+                            this.addKeyDependingOnNetwork(this.keyRight, true);
                         }
-                        else if ((this.X == Direction.None))
+                        else if (this.X == Direction.None)
                         {
-                            this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyLeft), false);
-                            this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyRight), false);
+                            this.addKeyDependingOnNetwork(this.keyLeft, false);
+                            this.addKeyDependingOnNetwork(this.keyRight, false);
                         }
                     }
                 }
                 
-                if ((this.Y != this.lastY))
+                if (this.Y != this.lastY)
                 {
-                    if ((this.Y == Direction.Up))
+                    if (this.Y == Direction.Up)
                     {
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyDown), false);
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyUp), true);
+                        this.addKeyDependingOnNetwork(this.keyDown, false);
+                        this.addKeyDependingOnNetwork(this.keyUp, true);
                     }
-                    else if ((this.Y == Direction.Down))
+                    else if (this.Y == Direction.Down)
                     {
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyUp), false);
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyDown), true);
+                        this.addKeyDependingOnNetwork(this.keyUp, false);
+                        this.addKeyDependingOnNetwork(this.keyDown, true);
 
                     }
-                    else if ((this.Y == Direction.None))
+                    else if (this.Y == Direction.None)
                     {
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyUp), false);
-                        this.addKeyDependingOnNetwork(((GalveFenEngineKeys)this.keyDown), false);
+                        this.addKeyDependingOnNetwork(this.keyUp, false);
+                        this.addKeyDependingOnNetwork(this.keyDown, false);
                     }
                 }
                 
                 // Buttons are handled the same way as keyboard keys: one event per press and one
                 // per release.
                 Boolean[] buts = this.state.GetButtons();
-                for (int i = 0; (i < buts.Length); i++)
+                for (int i = 0; i < buts.Length; i++)
                 {
                     if (buts[i] && !this.prevButtons[i])
                     {
@@ -266,11 +262,11 @@ namespace TalbeRia.Controller
         {
             get
             {
-                if ((this.x < (0 - deadZone)))
+                if (this.x < -deadZone)
                 {
                     return Direction.Left;
                 }
-                else if ((this.x > deadZone))
+                else if (this.x > deadZone)
                 {
                     return Direction.Right;
                 }
@@ -285,12 +281,12 @@ namespace TalbeRia.Controller
         {
             get
             {
-                if ((this.y < (0 - deadZone)))
+                if (this.y < -deadZone)
                 {
                     // Negative Y, toward 0 on the raw axis, is treated as up.
                     return Direction.Up;
                 }
-                else if ((this.y > deadZone))
+                else if (this.y > deadZone)
                 {
                     return Direction.Down;
                 }
@@ -340,7 +336,7 @@ namespace TalbeRia.Controller
         public override int GetKey(params int[] filter)
         {
             Boolean[] buts = this.device.GetCurrentState().GetButtons();
-            for (int i = 0; (i < buts.Length); i++)
+            for (int i = 0; i < buts.Length; i++)
             {
                 if (buts[i])
                 {

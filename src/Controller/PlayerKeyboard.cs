@@ -33,7 +33,7 @@ namespace TalbeRia.Controller
                 base(dllProcesses)
         {
             this.device = new Keyboard(DirectInputHandler);
-            if ((this.device == null))
+            if (this.device == null)
             {
                 throw new Exception("No keyboard found.");
             }
@@ -58,7 +58,7 @@ namespace TalbeRia.Controller
         
         public override Guid GetDeviceGuid()
         {
-            if ((this.device != null))
+            if (this.device != null)
             {
                 return this.device.Information.InstanceGuid;
             }
@@ -151,7 +151,7 @@ namespace TalbeRia.Controller
         
         public override string GetKeyName(int key)
         {
-            if (Enum.IsDefined(typeof(Key), (Int32)key))
+            if (Enum.IsDefined(typeof(Key), key))
             {
                 return ((Key)key).ToString();
             }

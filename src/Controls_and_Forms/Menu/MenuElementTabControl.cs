@@ -30,7 +30,7 @@ namespace TalbeRia.Controls_and_Forms.Menu
             Brush currentBrush;
             TabPage Tab = ((TabControl)Control).TabPages[e.Index];
 
-            Rectangle Bounds = (((TabControl)Control).GetTabRect(e.Index));
+            Rectangle Bounds = ((TabControl)Control).GetTabRect(e.Index);
 
             if (e.State == DrawItemState.Selected)
             {
@@ -42,12 +42,11 @@ namespace TalbeRia.Controls_and_Forms.Menu
                 currentBrush = new SolidBrush(e.ForeColor);
             }
 
-            var h = Control.Font;
             StringFormat sf = new StringFormat();
             sf.Alignment = StringAlignment.Center;
             sf.LineAlignment = StringAlignment.Center;
 
-            g.DrawString(Tab.Text, h, currentBrush, Bounds, new StringFormat(sf));
+            g.DrawString(Tab.Text, Control.Font, currentBrush, Bounds, sf);
 
         }
 
