@@ -19,13 +19,17 @@ namespace TalbeRia
         }
 
         /// <summary>
-        /// Slots in a player's block of GalveFenEngineKeys: up, down, left, right, buttons 1 to 3,
-        /// start, coin.
+        /// Player 1's keys bound by default; a player's own keys are these + 16 * player index.
         /// </summary>
-        private static readonly int[] defaultSlots = { 0, 1, 2, 3, 4, 5, 6, 13, 14 };
+        private static readonly GalveFenEngineKeys[] defaultEngineKeys =
+        {
+            GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_UP, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_DOWN, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_LEFT,
+            GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_RIGHT, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_BUTTON1, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_BUTTON2,
+            GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_BUTTON3, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_START, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_COIN,
+        };
 
         /// <summary>
-        /// Per player, the keys bound to defaultSlots in the same order.
+        /// Per player, the keys bound to defaultEngineKeys in the same order.
         /// </summary>
         private static readonly Key[][] defaultKeyboardKeys =
         {
@@ -34,9 +38,13 @@ namespace TalbeRia
         };
 
         /// <summary>
-        /// Joystick buttons 0 to 4 are bound to buttons 1 to 3, start and coin.
+        /// Joystick buttons 0 to 4 are bound to these keys (player 1's, + 16 * player index).
         /// </summary>
-        private static readonly int[] defaultJoystickSlots = { 4, 5, 6, 13, 14 };
+        private static readonly GalveFenEngineKeys[] defaultJoystickEngineKeys =
+        {
+            GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_BUTTON1, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_BUTTON2, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_BUTTON3,
+            GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_START, GalveFenEngineKeys.GALVEFEN_ENGINEKEY_P1_COIN,
+        };
 
         private Hashtable[,] keysTables;
 
@@ -62,13 +70,13 @@ namespace TalbeRia
             {
                 keysTables[player, (int)ControlType.Keyboard] = new Hashtable();
                 keysTables[player, (int)ControlType.Joystick] = new Hashtable();
-                for (int i = 0; i < defaultSlots.Length; i++)
+                for (int i = 0; i < defaultEngineKeys.Length; i++)
                 {
-                    keysTables[player, (int)ControlType.Keyboard][(Int32)defaultKeyboardKeys[player][i]] = (GalveFenEngineKeys)(player * 16 + defaultSlots[i]);
+                    keysTables[player, (int)ControlType.Keyboard][(Int32)defaultKeyboardKeys[player][i]] = defaultEngineKeys[i] + player * 16;
                 }
-                for (int button = 0; button < defaultJoystickSlots.Length; button++)
+                for (int button = 0; button < defaultJoystickEngineKeys.Length; button++)
                 {
-                    keysTables[player, (int)ControlType.Joystick][button] = (GalveFenEngineKeys)(player * 16 + defaultJoystickSlots[button]);
+                    keysTables[player, (int)ControlType.Joystick][button] = defaultJoystickEngineKeys[button] + player * 16;
                 }
             }
         }
@@ -95,7 +103,7 @@ namespace TalbeRia
                     table.Remove(oldKey);
                 }
             }
-            table[(Int32)key] = engineKey;
+            table[key] = engineKey;
         }
     }
 }
