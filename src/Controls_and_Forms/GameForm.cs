@@ -17,7 +17,7 @@ namespace TalbeRia.Controls_and_Forms
         /// <summary>
         /// How long the wait step shows the pack shot before the emulation starts.
         /// </summary>
-        private const float PackShotMs = 1500;
+        private const float PackShotDurationMs = 1500;
         private const string PauseBackgroundPicture = "img/Pause background.bmp";
 
         internal GameSettings Settings;
@@ -182,8 +182,8 @@ namespace TalbeRia.Controls_and_Forms
             if (StepManager.RenderingStep == RenderingStepManager.RenderingSteps.Step_WaitToStartEmulation)
             {
                 packShotMs += ms;
-                Renderer.RenderPackShot(ms, Math.Min(packShotMs / PackShotMs, 1));
-                if (packShotMs >= PackShotMs)
+                Renderer.RenderPackShot(ms, Math.Min(packShotMs / PackShotDurationMs, 1));
+                if (packShotMs >= PackShotDurationMs)
                 {
                     StepManager.Start();
                 }
