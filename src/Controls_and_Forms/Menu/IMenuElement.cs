@@ -27,10 +27,10 @@ namespace TalbeRia.Controls_and_Forms.Menu
         /// </summary>
         public static readonly Color SemiTransparentColor = Color.FromArgb(100, Color.White);
 
-        protected IMenuElement(Control button, string name, string text, EventHandler onClick, Size size, Size decal)
+        protected IMenuElement(Control control, string name, string text, EventHandler onClick, Size size, Size decal)
         {
             // Assign the control first, because the Text setter below also writes Control.Text.
-            control = button;
+            this.control = control;
             control.Size = size;
             this.name = name;
             Text = text;
