@@ -32,7 +32,7 @@ namespace TalbeRia.Controls_and_Forms.Menu
         {
             // AutoSize makes the control take the image's own size, so the size argument does not
             // stretch it.
-            fileName = "[From steam]";
+            fileName = "[From stream]";
             ((PictureBox)Control).Image = Image.FromStream(fileStream);
             ((PictureBox)Control).SizeMode = PictureBoxSizeMode.AutoSize; 
 
